@@ -29,7 +29,7 @@ public class MultiplayerPPhysics : MonoBehaviour {
     /// Physics only starts on the frame after the first one, because the first pass through here
     /// just sets simPhysics.
     /// </summary>
-    private void Update() {
+    protected virtual void Update() {
         hw = GameObject.Find("World").GetComponent<HandleWorld>();
         // Physics runs only while the world reports it is running, and never for the object named
         // SamplePlayer.
