@@ -109,7 +109,7 @@ public class connection : MonoBehaviour
                     nameText.text = m.GetString(3);
                     switch (m.GetInt(6))
                     {
-                        case 1: nameText.color = new Color32(255, 0, 128, 255); break;
+                        case 1: nameText.color = new Color32(128, 0, 255, 255); break;
                         case 2: nameText.color = new Color32(0, 0, 255, 255); break;
                         case 3: nameText.color = new Color32(255, 255, 0, 255); break;
                         case 4: nameText.color = new Color32(255, 0, 0, 255); break;
