@@ -36,6 +36,7 @@ public static class Game
         Camera camera = Make("Camera", null, typeof(Camera)).GetComponent<Camera>();
         camera.transform.position = new Vector3(9.5f, -9.5f, -10);
         camera.orthographicSize = 12;
+        camera.backgroundColor = new Color(0.2f, 0.3f, 0.5f, 1);
 
         GameObject player = Make("Player", null, typeof(PlayerBuild), typeof(TouchControls), typeof(PlayerPhysics), typeof(MeshRenderer));
         player.transform.position = new Vector3(1, -1, -0.48f);

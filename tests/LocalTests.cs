@@ -116,6 +116,34 @@ public class LocalTests
     }
 
     [Fact]
+    public void CubesBlockThePlayerAndFlatBlocksLetItThrough()
+    {
+        Play.Local();
+        Play.World.world[3 + 18 * 20] = 15;
+        Play.World.world[1 + 16 * 20] = 2;
+        Play.Do("key Space", "run 20", "unkey Space");
+        Assert.True(Play.Player.scroll.y <= -17);
+        Assert.Equal(GameObject.Find("Camera").GetComponent<Camera>().backgroundColor, Play.Get<MeshRenderer>("World/Cube363").material.color);
+        Play.Do("run 60", "key RightArrow", "run 100");
+        Assert.Equal(2f, Play.Player.scroll.x);
+        Play.World.world[3 + 18 * 20] = 14;
+        Play.Do("run 200");
+        Assert.Equal((18f, -18f), (Play.Player.scroll.x, Play.Player.scroll.y));
+    }
+
+    [Theory]
+    [InlineData("<b>hi</b> there", true, "hi there")]
+    [InlineData("x < y", true, "x < y")]
+    [InlineData("<b>hi</b>", false, "<b>hi</b>")]
+    public void PastingIntoTheFocusedChatLogStripsWholeTags(string copied, bool focused, string pasted)
+    {
+        Play.Local();
+        if (focused) Play.Get<InputField>("Canvas/Panel2/InputField").ActivateInputField();
+        Play.Do("copy " + copied, "run 1");
+        Assert.Equal(pasted, GUIUtility.systemCopyBuffer);
+    }
+
+    [Fact]
     public void DraggingAPaletteTileFillsTheHotbarSlotItIsDroppedOn()
     {
         Play.Local();
@@ -194,15 +222,6 @@ public class LocalTests
         Vector3 jump = Game.Find("Canvas/Mobile1/TouchP3").transform.position;
         Play.Do("touch " + jump.x + " " + jump.y, "run 10");
         Assert.True(Play.Player.scroll.y > -17);
-    }
-
-    [Fact]
-    public void PastingIntoTheFocusedChatLogStripsTags()
-    {
-        Play.Local();
-        Play.Get<InputField>("Canvas/Panel2/InputField").ActivateInputField();
-        Play.Do("copy <b>hi</b> there", "run 1");
-        Assert.Equal("hi there", GUIUtility.systemCopyBuffer);
     }
 
     [Fact]

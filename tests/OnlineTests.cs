@@ -189,8 +189,11 @@ public class OnlineTests
         Assert.True(Play.Player.isgod);
         Assert.Equal(-1.48f, Play.Player.transform.position.z, 3);
         Play.World.world[3 + 18 * 30] = 1;
-        Play.Do("run 1", "key RightArrow", "key UpArrow", "run 60", "unkey UpArrow", "unkey RightArrow", "run 30");
-        Assert.True(Play.Player.scroll.x > 4 && Play.Player.scroll.y > -17);
+        Play.Do("run 1", "key RightArrow", "run 60", "unkey RightArrow", "run 30");
+        Assert.True(Play.Player.scroll.x > 4);
+        Assert.Equal(-18f, Play.Player.scroll.y);
+        Play.Do("key UpArrow", "run 30", "unkey UpArrow");
+        Assert.True(Play.Player.scroll.y > -16);
         Play.Do("click Player Godmode", "run 1");
         Assert.False(Play.Player.isgod);
         Play.Do("key Return", "run 1", "click Player Godmode");
