@@ -237,7 +237,7 @@ public static class Game
 
     static float Number(string text) { return float.Parse(text, CultureInfo.InvariantCulture); }
 
-    /// <summary>The state: cells with the players, positions, coins, the overlay, hotbar, chat log and other players.</summary>
+    /// <summary>The state: cells with the players, positions, coins, the overlay, open panel and face, clipboard, hotbar, chat log and other players.</summary>
     public static string Show()
     {
         StringBuilder s = new StringBuilder();
@@ -266,6 +266,9 @@ public static class Game
         {
             s.AppendLine("Overlay: " + Find("Canvas/Overlay/TextJoin").GetComponent<Text>().text.Trim());
         }
+        guiscript gui = GameObject.Find("Panel").GetComponent<guiscript>();
+        s.AppendLine("Open panel: " + (gui.chatopen ? "chat" : gui.smileyopen ? "faces" : gui.blockopen ? "blocks" : "none") + "; face " + player.GetComponent<MeshRenderer>().material.name);
+        if (GUIUtility.systemCopyBuffer.Length > 0) s.AppendLine("Clipboard: " + GUIUtility.systemCopyBuffer);
         PlayerBuild build = player.GetComponent<PlayerBuild>();
         s.AppendLine("Hotbar " + string.Join(" ", build.blockbar) + ", selected slot " + build.selectedblock);
         s.AppendLine("Chat log:");
