@@ -260,7 +260,7 @@ public static class Game
             }
             s.AppendLine();
         }
-        s.AppendLine("Player at " + player.scroll + (player.isgod ? ", god mode" : ""));
+        s.AppendLine("Player \"" + player.transform.Find("Text").GetComponent<TextMesh>().text + "\" at " + player.scroll + (player.isgod ? ", god mode" : ""));
         s.AppendLine("Coins " + Find("Canvas/CoinDisplay/Text").GetComponent<Text>().text);
         if (Find("Canvas/Overlay").transform.localScale.x != 0)
         {

@@ -63,8 +63,6 @@ namespace UnityEngine
 
         public Transform transform { get { return (Transform)components[0]; } }
 
-        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-
         public Component AddComponent(System.Type type)
         {
             Component component = (Component)System.Activator.CreateInstance(type);
@@ -211,7 +209,6 @@ namespace UnityEngine
                 for (RectTransform p = parent as RectTransform; p != null; p = p.parent as RectTransform) centre += p.anchoredPosition;
                 return centre;
             }
-            set { base.position = value; }
         }
 
         /// <summary>sizeDelta times the product of the x and y scales up the chain.</summary>
