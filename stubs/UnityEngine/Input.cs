@@ -86,10 +86,7 @@ namespace UnityEngine.SceneManagement
         /// <summary>Every object of this scene is destroyed and the name recorded.</summary>
         public static void LoadScene(string sceneName)
         {
-            foreach (GameObject go in new List<GameObject>(Engine.All()))
-            {
-                if (go.transform.parent == null) Object.Destroy(go);
-            }
+            foreach (Transform root in Engine.roots.ToArray()) Object.Destroy(root.gameObject);
             loadedScene = sceneName;
         }
     }

@@ -301,12 +301,11 @@ namespace UnityEngine
         /// <summary>An empty scene and input, as at the start of the application.</summary>
         public static void Reset()
         {
-            foreach (Transform root in roots.ToArray()) Object.Destroy(root.gameObject);
+            UnityEngine.SceneManagement.SceneManager.LoadScene(null);
             Input.Reset();
             PlayerPrefs.DeleteAll();
             GUIUtility.systemCopyBuffer = "";
             Time.deltaTime = 1 / 60f;
-            UnityEngine.SceneManagement.SceneManager.loadedScene = null;
         }
 
         /// <summary>Calls a message method, public or not, of the script's class or a base class; an exception is printed.</summary>
