@@ -88,6 +88,7 @@ public class OnlineTests
         TextMesh label = other.transform.Find("Text").GetComponent<TextMesh>();
         Assert.Equal(("dan", (Color)new Color32(128, 0, 255, 255)), (label.text, label.color));
         Assert.Equal("face0", other.GetComponent<MeshRenderer>().material.name);
+        Assert.False(other.GetComponent<MultiplayerPPhysics>().isgod);
         dan.con.Send("m", 5f, -18f, new byte[] { 0, 1, 0, 0, 0 });
         Game.Run(30);
         Assert.True(other.GetComponent<MultiplayerPPhysics>().scroll.x > 5.5f);

@@ -71,7 +71,7 @@ namespace PlayerIOClient
                 if (player != null) return;
                 if (owner == null) owner = from.userId;
                 bool first = owner == from.userId;
-                player = new Player { connection = from, name = m.GetString(1), rank = first ? 1 : 0, god = first };
+                player = new Player { connection = from, name = m.GetString(1), rank = first ? 1 : 0 };
                 from.Deliver(new Message("initblocks", (byte[])cells.Clone(), Width, Height));
                 from.Deliver(new Message("access", true, first));
                 foreach (Player p in players.ToArray()) from.Deliver(Join(p));
