@@ -26,7 +26,7 @@ public static class Game
         PlayerModel(Make("SamplePlayer", handler, typeof(MultiplayerPPhysics), typeof(MeshRenderer)));
 
         HandleWorld world = Make("World", null, typeof(HandleWorld)).GetComponent<HandleWorld>();
-        world.mats = Blanks("block", 16);
+        world.mats = Blanks<Material>("block", 16);
         world.mesh2 = new Mesh();
         GameObject cube = Make("Cube0", world.transform, typeof(MeshRenderer), typeof(MeshFilter), typeof(BoxCollider));
         cube.transform.position = new Vector3(0, 0, -0.45f);
@@ -58,10 +58,10 @@ public static class Game
         Transform canvas = Ui("Canvas", null, 120, 260, 1280, 720).transform;
         Transform panel = Ui("Panel", canvas, 520, -226, 0, 0, typeof(guiscript)).transform;
         guiscript gui = panel.GetComponent<guiscript>();
-        gui.smileys = Sprites("smiley", 4);
-        gui.accessories = Sprites("accessory", 4);
-        gui.accmats = Blanks("accessory", 4);
-        gui.materials = Blanks("face", 17);
+        gui.smileys = Blanks<Sprite>("smiley", 4);
+        gui.accessories = Blanks<Sprite>("accessory", 4);
+        gui.accmats = Blanks<Material>("accessory", 4);
+        gui.materials = Blanks<Material>("face", 17);
         gui.materials[16].mainTexture = new Texture { name = "coin" };
 
         Ui("Button", panel, 560, 0, 0, 0, typeof(Image));
@@ -135,17 +135,11 @@ public static class Game
         return go;
     }
 
-    static Material[] Blanks(string name, int count)
+    /// <summary>Blank placeholder assets named name0, name1, ...</summary>
+    static T[] Blanks<T>(string name, int count) where T : UnityEngine.Object, new()
     {
-        Material[] list = new Material[count];
-        for (int i = 0; i < count; i++) list[i] = new Material { name = name + i };
-        return list;
-    }
-
-    static Sprite[] Sprites(string name, int count)
-    {
-        Sprite[] list = new Sprite[count];
-        for (int i = 0; i < count; i++) list[i] = new Sprite { name = name + i };
+        T[] list = new T[count];
+        for (int i = 0; i < count; i++) list[i] = new T { name = name + i };
         return list;
     }
 

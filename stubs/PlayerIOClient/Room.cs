@@ -47,7 +47,7 @@ namespace PlayerIOClient
         /// <summary>Sends a message to every connection of the room, as the server's operator does (msg, kick, access).</summary>
         public void Send(string type, params object[] parameters)
         {
-            foreach (Player p in players.ToArray()) p.connection.Deliver(new Message(type, parameters));
+            SendOthers(null, type, parameters);
         }
 
         void SendOthers(Player from, string type, params object[] parameters)
