@@ -92,7 +92,7 @@ public class HandleWorld : MonoBehaviour {
         }
         Transform bgt = GameObject.Find("Background").transform;
         // Centres the background on the grid; for 20 by 20 it sits at (9.5, -9.5).
-        bgt.position = new Vector3(worldWidth / 2-0.5f, -worldHeight / 2+0.5f, 0);
+        bgt.position = new Vector3(worldWidth / 2f-0.5f, -worldHeight / 2f+0.5f, 0);
         bgt.localScale = new Vector3(worldWidth, worldHeight, 1);
         MeshRenderer mr4 = bgt.GetComponent<MeshRenderer>();
         mr4.material.mainTextureScale = new Vector2(worldWidth, worldHeight);
@@ -134,7 +134,7 @@ public class HandleWorld : MonoBehaviour {
                     {
                         bc.size = new Vector3(1F, 1F, 0F);
                         mf.mesh = this.mesh2;
-                        go.transform.rotation = new Quaternion(0F, 0F, 0F, 0F);
+                        go.transform.rotation = Quaternion.identity;
 
                     }
                     else

@@ -259,15 +259,15 @@ public class MultiplayerPPhysics : MonoBehaviour {
                     grounded = false;
                     checkGrounded(0, deltaTime, grounded, out grounded, index, out index);
                     if (!grounded) {
-                        // This condition needs scroll.y above height + 1, while the play area lies
-                        // at y ≤ 0.
-                        if (((change & 4) != 0) && velocity.x > 0 && scroll.y > hw.worldHeight + 1) {
+                        // Not on the bottom world edge (y = -height + 1), which has no column to
+                        // step into.
+                        if (((change & 4) != 0) && velocity.x > 0 && scroll.y > -hw.worldHeight + 1) {
                             scroll.x = Mathf.Ceil(scroll.x + velocity.x * (deltaTime * 15));
                             if (gravity > 1) {
                                 scroll.x += -1;
                             }
                             scroll.y -= 0.025f;
-                        } else if (((change & 4) != 0) && velocity.x < 0 && scroll.y > hw.worldHeight + 1) {
+                        } else if (((change & 4) != 0) && velocity.x < 0 && scroll.y > -hw.worldHeight + 1) {
                             scroll.x = Mathf.Floor(scroll.x + velocity.x * (deltaTime * 15));
                             if (gravity > 1) {
                                 scroll.x += 1;
@@ -717,7 +717,7 @@ public class MultiplayerPPhysics : MonoBehaviour {
 		this.transform.Find("Aura").rotation = new Quaternion(0,180,0,0);
         // God mode moves the player 1 unit toward the camera, so it is drawn in front of blocks.
         if (isgod) {
-            this.transform.Find("Aura").rotation = new Quaternion(0,0,0,0);
+            this.transform.Find("Aura").rotation = Quaternion.identity;
             this.transform.position = this.transform.position - new Vector3(0, 0, 1);
         } else {
             // Nine points cover the centre, edges and corners at ±0.49. If any of them sits inside
