@@ -136,19 +136,19 @@ public class MultiplayerPPhysics : MonoBehaviour {
         collision = false;
         index = 0;
         if (!incollision) {
-            Ray rayaccol = new Ray(new Vector3(scroll.x, scroll.y + offset, this.transform.position.z), new Vector3(-1, 0, 0));
+            Ray raywall = new Ray(new Vector3(scroll.x, scroll.y + offset, this.transform.position.z), new Vector3(-1, 0, 0));
             if (right) {
-                rayaccol = new Ray(new Vector3(scroll.x, scroll.y + offset, this.transform.position.z), new Vector3(1, 0, 0));
+                raywall = new Ray(new Vector3(scroll.x, scroll.y + offset, this.transform.position.z), new Vector3(1, 0, 0));
             }
             
             try {
-                RaycastHit rayaccolhit;
+                RaycastHit raywallhit;
                 float useXVel = velocity.x;
                 if (!right) {
                     useXVel = -useXVel;
                 }
-                if (Physics.Raycast(rayaccol, out rayaccolhit, 0.501f + ( useXVel * (deltaTime * 15)))) {
-                    string thit = rayaccolhit.transform.gameObject.name;
+                if (Physics.Raycast(raywall, out raywallhit, 0.501f + ( useXVel * (deltaTime * 15)))) {
+                    string thit = raywallhit.transform.gameObject.name;
                     string nthit = thit.Remove(0, 4);
                     try {
                         index = long.Parse(nthit);
@@ -480,10 +480,10 @@ public class MultiplayerPPhysics : MonoBehaviour {
                             if (hitleft) {
                                 // Mirror of the floor corner snap, on the y axis. The rounding
                                 // direction depends on whether the player was moving down.
-                                bool slexKickv = velocity.y < 0;
+                                bool movingDown = velocity.y < 0;
                                 velocity.y = 0;
                                 scroll = new Vector2(scroll.x - 0.02f, Mathf.Floor(scroll.y + velocity.y * (deltaTime * 10)));
-                                if (!slexKickv) {
+                                if (!movingDown) {
                                     scroll.y += 1;
                                 }
                             }
@@ -584,10 +584,10 @@ public class MultiplayerPPhysics : MonoBehaviour {
                             hitright = false;
                             checkWall(-0.8f, deltaTime, true, hitright, out hitright, index, out index);
                             if (hitright) {
-                                bool slexKickv = velocity.y < 0;
+                                bool movingDown = velocity.y < 0;
                                 velocity.y = 0;
                                 scroll = new Vector2(scroll.x + 0.02f, Mathf.Floor(scroll.y + velocity.y * (deltaTime * 10)));
-                                if (!slexKickv) {
+                                if (!movingDown) {
                                     scroll.y += 1;
                                 }
                             }
@@ -664,8 +664,6 @@ public class MultiplayerPPhysics : MonoBehaviour {
     }
 
     private void SimPhysics() {
-        guiscript gsc = GameObject.Find("Panel").GetComponent<guiscript>();
-        connection con = GameObject.Find("MultiplayerHandler").GetComponent<connection>();
         // Must match the substep size used in FloorAbove and Walls, because the change bits are
         // predicted with it.
         float deltaTime = Time.deltaTime / 4f * dtmul;
@@ -700,16 +698,16 @@ public class MultiplayerPPhysics : MonoBehaviour {
         // Bit 1 means the next move crosses a row while moving down, bit 2 means it crosses a row
         // while moving up, and bit 4 means it crosses a column. They are predicted with a factor
         // of 15, larger than the factor of 10 used for the real move.
-        if ((float)Mathf.Floor(scroll.y) != (float)Mathf.Floor(scroll.y + (velocity.y * (deltaTime * 15))) && velocity.y < 0) {
+        if (Mathf.Floor(scroll.y) != Mathf.Floor(scroll.y + (velocity.y * (deltaTime * 15))) && velocity.y < 0) {
             change += 1;
         }
-        if ((float)Mathf.Floor(scroll.y) != (float)Mathf.Floor(scroll.y + (velocity.y * (deltaTime * 15))) && velocity.y > 0) {
+        if (Mathf.Floor(scroll.y) != Mathf.Floor(scroll.y + (velocity.y * (deltaTime * 15))) && velocity.y > 0) {
             change += 2;
         }
-        if ((float)Mathf.Floor(scroll.x) != (float)Mathf.Floor(scroll.x + (velocity.x * (deltaTime * 15)))) {
+        if (Mathf.Floor(scroll.x) != Mathf.Floor(scroll.x + (velocity.x * (deltaTime * 15)))) {
             change += 4;
         }
-        bool helpme = false;
+        bool inblock = false;
 		
         // The transform is set from scroll before this substep's move, so what is drawn lags the
         // physics by one substep.
@@ -723,34 +721,34 @@ public class MultiplayerPPhysics : MonoBehaviour {
             // Nine points cover the centre, edges and corners at ±0.49. If any of them sits inside
             // a block, all motion is cancelled this substep.
             if (PosInBlock(new Vector2(scroll.x, scroll.y))) {
-                helpme = true;
+                inblock = true;
             }
             if (PosInBlock(new Vector2(scroll.x, scroll.y + 0.49f))) {
-                helpme = true;
+                inblock = true;
             }
             if (PosInBlock(new Vector2(scroll.x, scroll.y - 0.49f))) {
-                helpme = true;
+                inblock = true;
             }
             if (PosInBlock(new Vector2(scroll.x - 0.49f, scroll.y + 0.49f))) {
-                helpme = true;
+                inblock = true;
             }
             if (PosInBlock(new Vector2(scroll.x - 0.49f, scroll.y - 0.49f))) {
-                helpme = true;
+                inblock = true;
             }
             if (PosInBlock(new Vector2(scroll.x - 0.49f, scroll.y))) {
-                helpme = true;
+                inblock = true;
             }
             if (PosInBlock(new Vector2(scroll.x + 0.49f, scroll.y - 0.49f))) {
-                helpme = true;
+                inblock = true;
             }
             if (PosInBlock(new Vector2(scroll.x + 0.49f, scroll.y + 0.49f))) {
-                helpme = true;
+                inblock = true;
             }
             if (PosInBlock(new Vector2(scroll.x + 0.49f, scroll.y))) {
-                helpme = true;
+                inblock = true;
             }
         }
-        if (!helpme) {
+        if (!inblock) {
             // Floor and ceiling are resolved first when gravity is vertical, and walls first when
             // it is sideways, so the axis that carries the pull is settled before the other one.
             if (gravity < 2) {
