@@ -18,7 +18,7 @@ public class connection : MonoBehaviour
     private bool[] oldinputs = new bool[5];
     public byte[] items = new byte[1];
     public bool edit = true;
-    private Dictionary<string, sbyte> pranks = new Dictionary<string, sbyte>();
+    private Dictionary<string, sbyte> playerranks = new Dictionary<string, sbyte>();
     void Start()
     {
         world = GameObject.Find("World").GetComponent<HandleWorld>();
@@ -27,12 +27,10 @@ public class connection : MonoBehaviour
             physics = GameObject.Find("Player").GetComponent<PlayerPhysics>();
             sadname = PlayerPrefs.GetString("name") == string.Empty ? ("guest" + Random.Range(0, 9999)) : PlayerPrefs.GetString("name");
             sadpass = PlayerPrefs.GetString("pass");
-            Dictionary<string, string> dictionary;
             Dictionary<string, string> authArgs = new Dictionary<string, string>();
-            authArgs.Add("userId", sadname.ToString());
-            dictionary = authArgs;
+            authArgs.Add("userId", sadname);
             PlayerIO.Authenticate("YOUR_GAME_ID",
-                    "public", dictionary, null, delegate (Client client)
+                    "public", authArgs, null, delegate (Client client)
             {
                 thisid = client.ConnectUserId;
                 Debug.Log("Successfully connected to Player.IO");
@@ -140,7 +138,7 @@ public class connection : MonoBehaviour
                 }
                 try
                 {
-                    pranks.Add(m.GetString(3), (sbyte)m.GetInt(6));
+                    playerranks.Add(m.GetString(3), (sbyte)m.GetInt(6));
                 }
                 catch
                 {
@@ -154,7 +152,7 @@ public class connection : MonoBehaviour
                         Debug.Log("Player left: " + m.GetString(0));
                         GameObject leftPlayer = GameObject.Find(m.GetString(0));
                         Destroy(leftPlayer);
-                        pranks.Remove(m.GetString(3));
+                        playerranks.Remove(m.GetString(3));
                     }
                     catch
                     {
@@ -188,7 +186,7 @@ public class connection : MonoBehaviour
             case "say":
                 InputField chatLog = GameObject.Find("Canvas").transform.FindChild("Panel2").FindChild("InputField").GetComponent<InputField>();
                 string colour = "#ffffff";
-                switch (pranks[m.GetString(0)])
+                switch (playerranks[m.GetString(0)])
                 {
                     case 1: colour = "#8000ff"; break;
                     case 2: colour = "#0000ff"; break;
