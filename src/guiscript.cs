@@ -30,7 +30,7 @@ public class guiscript : MonoBehaviour {
 		// 72, and on 1000 pixels it is 66, not 66.67. Every size below is built from this value.
 		float snap = (Screen.height / 15);
 		RectTransform panel = gameObject.GetComponent<RectTransform>();
-		TouchControls con2 = GameObject.Find ("Player").GetComponent<TouchControls>();
+		TouchControls touch = GameObject.Find ("Player").GetComponent<TouchControls>();
 		con = GameObject.Find ("MultiplayerHandler").GetComponent<connection>();
 		panel.sizeDelta = new Vector2(Screen.width, snap+20);
 		panel = transform.FindChild("Button").GetComponent<RectTransform>();
@@ -78,7 +78,7 @@ public class guiscript : MonoBehaviour {
 		//Controls
 
 		panel = transform.parent.FindChild("Mobile1").GetComponent<RectTransform>();
-		if (con2.Enabled)
+		if (touch.Enabled)
 		{
 			panel.sizeDelta = new Vector2(Screen.height/3, Screen.height/3);
 			panel.anchoredPosition = new Vector2(Screen.height/18, -Screen.height/18);
@@ -89,7 +89,7 @@ public class guiscript : MonoBehaviour {
 		}
 
 		panel = transform.parent.Find("Mobile1").Find("TouchP3").GetComponent<RectTransform>();
-		if (con2.Enabled)
+		if (touch.Enabled)
 		{
 			panel.sizeDelta = new Vector2(Screen.height/6, Screen.height/6);
 			panel.anchoredPosition = new Vector2(Screen.height/6, 0);
@@ -202,7 +202,7 @@ public class guiscript : MonoBehaviour {
 		RectTransform Wrext = transform.parent.FindChild("Overlay").GetComponent<RectTransform>();
 		RectTransform Jrext = transform.parent.FindChild("Overlay").FindChild("TextJoin").FindChild("Button").GetComponent<RectTransform>();
 		PlayerBuild pb = GameObject.Find ("Player").GetComponent<PlayerBuild>();
-		HandleWorld wl = GameObject.Find ("World").GetComponent<HandleWorld>();
+		HandleWorld hw = GameObject.Find ("World").GetComponent<HandleWorld>();
 		selectedblock = pb.selectedblock;
 
 		// The cover is opaque while screenon is set, or while world physics has not started yet.
@@ -216,7 +216,7 @@ public class guiscript : MonoBehaviour {
 		}
 		else
 		{
-			if (wl.physicsrunning)
+			if (hw.physicsrunning)
 			{
 				panel.color = new Color(0, 0, 0, 0);
 				rext.localScale = new Vector3(0.0f,0.0f,0f);
@@ -272,12 +272,10 @@ public class guiscript : MonoBehaviour {
 			if (!thing.name.StartsWith("Button"))
 			{
 				try{
-					string name = thing.name;
 					// Children shorter than five characters, or without a numeric suffix, throw
 					// here. The empty catch skips them, which limits this loop to numbered toolbar
 					// slots.
-					string idata = name.Remove(0,5);
-					int id = int.Parse(idata);
+					int id = int.Parse(thing.name.Remove(0,5));
 					rext = thing.GetComponent<RectTransform>();
 					Image im = thing.FindChild("Button").GetComponent<Image>();
 					rext.localScale = con.edit ? new Vector3(1,1,1) : new Vector3(0f,0f,0f);
@@ -355,8 +353,7 @@ public class guiscript : MonoBehaviour {
 		text.fontSize = Screen.width/64;
 		chatheight = text.preferredHeight - (Screen.height - snap - 20);
 		RectTransform rextT = text.transform.parent.GetComponent<RectTransform>();
-		Vector2 irext = text.transform.parent.GetComponent<RectTransform>().sizeDelta;
-		rextT.sizeDelta = new Vector3(irext.x, text.preferredHeight + text.fontSize*1.5f - (Screen.height - snap - 20), 1);
+		rextT.sizeDelta = new Vector3(rextT.sizeDelta.x, text.preferredHeight + text.fontSize*1.5f - (Screen.height - snap - 20), 1);
 		// Once the chat log is taller than 200 lines of the font size, the oldest line is dropped,
 		// up to and including its newline. Only one line goes per frame.
 		if (text.preferredHeight > text.fontSize*200)
@@ -404,7 +401,6 @@ public class guiscript : MonoBehaviour {
 		bool hasbag = false;
 		if (!con.LocalWorld)
 		{
-			string user = con.sadname;
 			// The fourth accessory button is only shown when the player owns at least one of item
 			// 0. It is always hidden in local worlds.
 			if (con.items[0] > 0)
@@ -450,7 +446,6 @@ public class guiscript : MonoBehaviour {
 			{
 				try{
 					int id = int.Parse(images.name.Remove(0,5));
-					int rid = 9-id;
 					panel = images.GetComponent<Image>();
 					// Block id 16 is drawn through the RawImage using that id's material texture.
 					// All other ids use the block sprite and colour and hide the RawImage.
@@ -481,7 +476,6 @@ public class guiscript : MonoBehaviour {
 			{
 				try{
 					int id = int.Parse(images.name.Remove(0,5));
-					int rid = 19-id;
 					panel = images.Find("Button").GetComponent<Image>();
 					// Palette entries keep their block id in localScale.z. The entry whose z
 					// equals the selected toolbar block is the one highlighted.
@@ -503,7 +497,7 @@ public class guiscript : MonoBehaviour {
 			int home = 0;
 
 			string copy = GUIUtility.systemCopyBuffer;
-			bool stfu = false;
+			bool intag = false;
 
 			while(it < GUIUtility.systemCopyBuffer.Length)
 			{
@@ -518,13 +512,13 @@ public class guiscript : MonoBehaviour {
 						// up is the matching position in the shortened copy. Once a tag from home
 						// to up is cut out, up is moved back so later removals line up.
 						home = up;
-						stfu = true;
+						intag = true;
 					}
-					else if (dat == '>' && stfu)
+					else if (dat == '>' && intag)
 					{
 						copy = copy.Remove (home, up-home+1);
 						up = it-(it-home+1);
-						stfu = false;
+						intag = false;
 					}
 				}
 				catch(UnityException e)
@@ -609,8 +603,7 @@ public class guiscript : MonoBehaviour {
 		inp.text = string.Empty;
 		con.con.Send ("say", new object[] {sentchat});
 		chatopen = false;
-		InputField inp2 = transform.FindChild("Chat").FindChild("Panel2").FindChild("InputField").GetComponent<InputField>();
-		inp2.DeactivateInputField();
+		inp.DeactivateInputField();
 	}
 
 	public void SetSmiley1()
