@@ -28,7 +28,6 @@ public class Dragger : MonoBehaviour {
 
                 // this is very fucking dirty but its running in an update() loop so less of an issue
 
-                pointer = new PointerEventData(EventSystem.current);
                 pointer.position = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 
                 EventSystem.current.RaycastAll(pointer, raycastResults);
@@ -81,7 +80,6 @@ public class Dragger : MonoBehaviour {
                 PointerEventData pointer = new PointerEventData(EventSystem.current);
                 List<RaycastResult> raycastResults = new List<RaycastResult>();
 
-                pointer = new PointerEventData(EventSystem.current);
                 pointer.position = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 
                 EventSystem.current.RaycastAll(pointer, raycastResults);

@@ -18,7 +18,6 @@ public class HandleWorld : MonoBehaviour {
     private Mesh mesh;
     public Mesh mesh2;
     public bool physicsrunning = false;
-    bool test = false;
     bool flicker = false;
 
     // Use this for initialization
@@ -94,8 +93,8 @@ public class HandleWorld : MonoBehaviour {
         // Centres the background on the grid; for 20 by 20 it sits at (9.5, -9.5).
         bgt.position = new Vector3(worldWidth / 2f-0.5f, -worldHeight / 2f+0.5f, 0);
         bgt.localScale = new Vector3(worldWidth, worldHeight, 1);
-        MeshRenderer mr4 = bgt.GetComponent<MeshRenderer>();
-        mr4.material.mainTextureScale = new Vector2(worldWidth, worldHeight);
+        MeshRenderer bgmr = bgt.GetComponent<MeshRenderer>();
+        bgmr.material.mainTextureScale = new Vector2(worldWidth, worldHeight);
 
     }
     // Update is called once per frame
